@@ -114,7 +114,6 @@ namespace DSMS_Conf.Weapons
                         _hof = value;
                         break;
                 }
-                // Throws if raw_data was never assigned, since it is null until set.
                 if (!raw_data.IsNil)
                     raw_data["hof"] = _hof;
             }
