@@ -12,8 +12,6 @@ using System.Windows.Shapes;
 using System.Collections;
 using System.Windows.Controls.Primitives;
 
-using L2Con;
-using XNode;
 using Microsoft.Win32;
 using System.Reflection;
 using System.Drawing.Imaging;
