@@ -38,11 +38,11 @@ namespace AluminumLua
         /// </summary>
         public string AsString()
         {
-            if (value is string || IsNil || IsTable)
+            if (IsNumber || value is bool)
             {
-                return value as string;
+                return ToString();
             }
-            return ToString();
+            return value as string;
         }
 
         /// <summary>
