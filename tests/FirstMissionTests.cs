@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using AluminumLua;
 using DSMS_Conf;
@@ -68,7 +69,7 @@ mission = {
         [Fact]
         public void NoPlayerGivesNil()
         {
-            LuaObject unit = LuaObject.FromTable(new System.Collections.Generic.Dictionary<LuaObject, LuaObject> { { "skill", "Client" } });
+            LuaObject unit = LuaObject.FromTable(new Dictionary<LuaObject, LuaObject> { { "skill", "Client" } });
 
             Assert.True(new MissionReader().FindPlayer(unit).IsNil);
         }

@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.IO;
-using AluminumLua;
 using DSMS_Conf;
 using Xunit;
 

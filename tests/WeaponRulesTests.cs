@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using AluminumLua;
 using DSMS_Conf;
 using DSMS_Conf.Weapons;
@@ -80,7 +81,7 @@ namespace DSMS.Tests
         [Fact]
         public void ProfileValuesOutsideTheirChoices()
         {
-            CProfile prof = new CProfile("P", LuaObject.FromTable(new System.Collections.Generic.Dictionary<LuaObject, LuaObject>
+            CProfile prof = new CProfile("P", LuaObject.FromTable(new Dictionary<LuaObject, LuaObject>
             {
                 { "FuzeType", 1 }, { "ModeCCIP_RP", 1 }, { "MinAlt", 500 }, { "AutoLs", 1 }
             }));
@@ -120,17 +121,17 @@ namespace DSMS.Tests
         [Fact]
         public void AMaverickNeedsTheMaverickProfile()
         {
-            LuaObject pylons = LuaObject.FromTable(new System.Collections.Generic.Dictionary<LuaObject, LuaObject>
+            LuaObject pylons = LuaObject.FromTable(new Dictionary<LuaObject, LuaObject>
             {
-                { 3, LuaObject.FromTable(new System.Collections.Generic.Dictionary<LuaObject, LuaObject> { { "CLSID", "AGM_65K" } }) }
+                { 3, LuaObject.FromTable(new Dictionary<LuaObject, LuaObject> { { "CLSID", "AGM_65K" } }) }
             });
             CLoadOut load = new CLoadOut();
             load.InitFromMission(ref pylons);
-            LuaObject type = LuaObject.FromTable(new System.Collections.Generic.Dictionary<LuaObject, LuaObject>
+            LuaObject type = LuaObject.FromTable(new Dictionary<LuaObject, LuaObject>
             {
                 { "level1", 4 }, { "level2", 4 }, { "level3", 8 }, { "level4", 138 }
             });
-            CProfile prof = new CProfile("AGM-65H", LuaObject.FromTable(new System.Collections.Generic.Dictionary<LuaObject, LuaObject> { { "Type", type } }));
+            CProfile prof = new CProfile("AGM-65H", LuaObject.FromTable(new Dictionary<LuaObject, LuaObject> { { "Type", type } }));
 
             Assert.True(load.IsNeededProfile(prof));
         }
