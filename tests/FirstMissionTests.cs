@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using AluminumLua;
 using DSMS_Conf;
 using Xunit;
@@ -64,6 +65,24 @@ mission = {
             Assert.Equal("7", load.GetWeaponCountAsString(8));
             Assert.Null(load.GetStationWeaponName(9));
             Assert.Equal("1", load.GetWeaponCountAsString(9));
+        }
+
+        static void ConsumeComments(string path)
+        {
+            typeof(ReadDSMS).GetMethod("ConsumeComments", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new ReadDSMS(), new object[] { path });
+        }
+
+        [Fact]
+        public void CommentsAreStrippedButStringsAndAFailedMissionAreKept()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "mission = {\n    [\"descr\"] = \"Go in low -- then \\\"pop\\\"\\\n-- and climb\", -- end of descr\n}\n");
+            ConsumeComments(path);
+            Assert.Equal("mission = {\n    [\"descr\"] = \"Go in low -- then \\\"pop\\\"\\\n-- and climb\", \n}\n", File.ReadAllText(path).Replace("\r\n", "\n"));
+
+            Directory.CreateDirectory(path + ".new");
+            Assert.ThrowsAny<TargetInvocationException>(() => ConsumeComments(path));
+            Assert.StartsWith("mission = {", File.ReadAllText(path));
         }
 
         [Fact]

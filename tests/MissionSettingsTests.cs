@@ -150,6 +150,8 @@ settings = {
             Assert.Same(newp, profs["GBU-12 HIGH"]);
             Assert.Equal("500", newp.MinAlt);
             Assert.Equal("GBU-12 LOW", profs["GBU-12 LOW"].Name);
+            newp.MinAlt = "1500";
+            Assert.Equal("500", profs["GBU-12 LOW"].MinAlt);
             string saved = "";
             dsms.Save(ref saved);
             Assert.Contains("\"GBU-12 HIGH\"", saved);

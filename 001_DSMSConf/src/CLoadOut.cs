@@ -643,9 +643,9 @@ namespace DSMS_Conf
         public CProfile(CProfile p)
         {
             name = String.Copy(p.Name);
-            // The new profile wraps the same table returned by AsTable, so edits through either
-            // profile can show in both.
-            data = LuaObject.FromTable(p.data.AsTable());
+            // The new profile gets its own copy of the table's fields, so an edit through one
+            // profile does not show in the other.
+            data = LuaObject.FromTable(new Dictionary<LuaObject, LuaObject>(p.data.AsTable()));
         }
 
         public override string ToString()

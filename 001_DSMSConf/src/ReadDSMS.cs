@@ -157,7 +157,6 @@ namespace DSMS_Conf
 
                         LuaObject pyld = player["payload"]["pylons"];
                         bRet = load.InitFromMission(ref pyld);
-                        bRet = true;
                         bInit = true;
                        break;
                     }
@@ -174,26 +173,41 @@ namespace DSMS_Conf
 
         /// <summary>
         /// Writes a filtered copy to "&lt;path&gt;.new" and then moves it over the original. The
-        /// finally block runs that swap even when the filtering throws.
+        /// swap runs only once the whole copy is written; when the filtering throws, the finally
+        /// block just closes both files and the original stays as it was.
         /// </summary>
         void ConsumeComments(string path)
         {
             if (File.Exists(path))
             {
+                StreamReader sr = null;
+                StreamWriter sw = null;
                 try
                 {
                     //Open the File
-                    StreamReader sr = File.OpenText(path);
+                    sr = File.OpenText(path);
                     // Removes any leftover copy from an earlier run so CreateText starts from an
                     // empty file.
                     File.Delete(path + ".new");
-                    StreamWriter sw = File.CreateText(path + ".new");
+                    sw = File.CreateText(path + ".new");
                     String line;
+                    // A string value may hold "--" and may go on over the next line, so the
+                    // quotes are followed from line to line.
+                    bool bInString = false;
                     line = sr.ReadLine();
                     while (line != null)
                     {
-                        int n = line.IndexOf("--");
-                        if (n > 0)
+                        int n = -1;
+                        for (int c = 0; c < line.Length && n < 0; c++)
+                        {
+                            if (line[c] == '\\')
+                                c++;
+                            else if (line[c] == '"')
+                                bInString = !bInString;
+                            else if (!bInString && String.CompareOrdinal(line, c, "--", 0, 2) == 0)
+                                n = c;
+                        }
+                        if (n >= 0)
                         {
                             line = line.Remove(n, line.Length - n);
                         }
@@ -209,11 +223,13 @@ namespace DSMS_Conf
                     }
                     sr.Close();
                     sw.Close();
+                    File.Delete(path);
+                    File.Move(path + ".new", path);
                 }
                 finally
                 {
-                    File.Delete(path);
-                    File.Move(path + ".new", path);
+                    sr?.Close();
+                    sw?.Close();
                 }
             }
         }

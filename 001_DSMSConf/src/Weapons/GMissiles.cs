@@ -55,9 +55,7 @@ namespace DSMS_Conf.Weapons
                 launcher = Launcher.LAU88;
 
 
-            base.ChooseNumRounds(nStation, nRounds);
-            
-            return true;
+            return base.ChooseNumRounds(nStation, nRounds);
         }
 
         public override string EnumToString(ushort n)
