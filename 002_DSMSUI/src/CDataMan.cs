@@ -93,6 +93,9 @@ namespace DSMS_UI
             using (ZipFile zip = new ZipFile())
             {
                 zip.Initialize(filename);
+                // A mission without SETTINGS.lua must not reuse the settings of the one before.
+                settingsFilePath = null;
+                createSettings = true;
                 if (zip.EntryFileNames.Contains(settingfilename))
                 {
                     createSettings = false;
@@ -125,9 +128,10 @@ namespace DSMS_UI
         {
             MessageBox.Show(ex.Message);
             MessageBox.Show("Error, Could not load mission file, try again!");
-            // Any failure while opening or extracting removes every *.tmp in dir, then loading
-            // still goes on with whatever settingsFilePath holds.
+            // Any failure while opening or extracting removes every *.tmp in dir and ends the
+            // load, so the mission loaded before stays the one that is shown and saved.
             CleanupFiles();
+            return false;
         }
         /*Load the settings if there are, if not use the defaults.*/
         try

@@ -64,6 +64,7 @@ namespace DSMS_UI
             System.IO.Stream stream0 = System.Windows.Application.GetResourceStream(new Uri("Resources/Green.cur", UriKind.Relative)).Stream;
 
             curGreen = new System.Windows.Input.Cursor(stream0);
+            stream0.Close();
             this.OSB1.Cursor = curGreen;
             this.OSB2.Cursor = curGreen;
             this.OSB3.Cursor = curGreen;
@@ -438,6 +439,7 @@ namespace DSMS_UI
                 MemoryStream ms = new MemoryStream();
 
                 myBitmap.Save(ms, ImageFormat.Png);
+                myBitmap.Dispose();
 
                 // The stream is rewound after the PNG is written so BitmapImage reads from the
                 // start.
