@@ -201,11 +201,17 @@ namespace DSMS_Conf
                         for (int c = 0; c < line.Length && n < 0; c++)
                         {
                             if (line[c] == '\\')
+                            {
                                 c++;
+                            }
                             else if (line[c] == '"')
+                            {
                                 bInString = !bInString;
+                            }
                             else if (!bInString && String.CompareOrdinal(line, c, "--", 0, 2) == 0)
+                            {
                                 n = c;
+                            }
                         }
                         if (n >= 0)
                         {
