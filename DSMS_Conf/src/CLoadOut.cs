@@ -124,71 +124,39 @@ namespace DSMS_Conf
                     // Here keys are used as zero-based station indices directly, unlike
                     // InitFromMission which subtracts one.
                     int StationIndex = (int)key.AsNumber();
-                    LuaObject luaObject = o[key];
-                    if (luaObject.IsTable)
+                    if (o[key].IsTable)
                     {
-                        LuaObject luaObject1 = o[key];
-                        IDictionary<LuaObject, LuaObject> obj2 = luaObject1.AsTable();
+                        IDictionary<LuaObject, LuaObject> stationTable = o[key].AsTable();
 
                         string CLSID = "";
                         // An absent WpnName leaves CLSID empty, which is still passed to
                         // GetWeaponType; a null result leaves the station empty.
-                        LuaObject luaObject3 = obj2[(LuaObject)"WpnName"];
-                        if (!luaObject3.IsNil)
+                        if (!stationTable["WpnName"].IsNil)
                         {
-                            LuaObject luaObject4 = obj2[(LuaObject)"WpnName"];
-                            CLSID = luaObject4.AsString();
+                            CLSID = stationTable["WpnName"].AsString();
                         }
                         weapons[StationIndex] = (CWeapons)CWeapons.GetWeaponType(CLSID, (ushort)StationIndex);
                         if (weapons[StationIndex] != null)
                         {
                             weapons[StationIndex].raw_data = o[key];
-                            CWeapons cWeapons = weapons[StationIndex];
-                            ushort StationQty1 = (ushort)StationIndex;
-                            LuaObject luaObject5 = obj2[(LuaObject)"Count"];
-                            int StationQty = (int)luaObject5.AsNumber();
-                            cWeapons.ChooseNumRounds(StationQty1, (ushort)StationQty);
-                            CWeapons cWeapons2 = weapons[StationIndex];
+                            int StationQty = (int)stationTable["Count"].AsNumber();
+                            weapons[StationIndex].ChooseNumRounds((ushort)StationIndex, (ushort)StationQty);
                             // TypeCode is built in the order level3,level1,level4,level2, for
                             // example "8,4,138,4"; this must match CProfile.TypeCode so profiles
                             // pair with weapons.
-                            LuaObject luaObject7 = obj2[(LuaObject)"Type"][(LuaObject)"level3"];
-                            string str1 = ((luaObject7.AsString()));
-                            string[] strArray1 = new string[7];
-                            string str2 = str1;
-                            strArray1[0] = str2;
-                            strArray1[1] = ",";
-                            LuaObject luaObject4 = obj2[(LuaObject)"Type"][(LuaObject)"level1"];
-                            string str3 = (luaObject4.AsString());
-                            string[] strArray2 = strArray1;
-                            string str4 = str3;
-                            strArray2[2] = str4;
-                            strArray2[3] = ",";
-                            LuaObject luaObject8 = obj2[(LuaObject)"Type"][(LuaObject)"level4"];
-                            string str5 = (luaObject8.AsString());
-                            string[] strArray3 = strArray2;
-                            string str6 = str5;
-                            strArray3[4] = str6;
-                            strArray3[5] = ",";
-                            LuaObject luaObject6 = obj2[(LuaObject)"Type"][(LuaObject)"level2"];
-                            string str7 = (luaObject6.AsString());
-                            string[] strArray4 = strArray3;
-                            string str8 = str7;
-                            strArray4[6] = str8;
-                            // Concatenating the seven parts gives four values joined by three
-                            // commas.
-                            string str9 = string.Concat(strArray4);
-                            cWeapons2.TypeCode = str9;
+                            LuaObject type = stationTable["Type"];
+                            weapons[StationIndex].TypeCode = type["level3"].AsString() + "," + type["level1"].AsString() + ","
+                                + type["level4"].AsString() + "," + type["level2"].AsString();
                             // Only cluster bombs carry "hof" and only LGBs carry "LsrCode", so
                             // those keys are read just for those types.
                             if (weapons[StationIndex] is ClusterBombs)
                             {
-                                ((ClusterBombs)(weapons[StationIndex])).HOF = (ushort)obj2[(LuaObject)"hof"].AsNumber();
+                                ((ClusterBombs)weapons[StationIndex]).HOF = (ushort)stationTable["hof"].AsNumber();
                             }
                             if (weapons[StationIndex] is LGB)
                             {
                                 LGB lgb = (LGB)weapons[StationIndex];
-                                lgb.LsrCode = (ushort)obj2[(LuaObject)"LsrCode"].AsNumber();
+                                lgb.LsrCode = (ushort)stationTable["LsrCode"].AsNumber();
                             }
                         }
                     }
@@ -210,12 +178,10 @@ namespace DSMS_Conf
                 {
                     // Mission station keys start at 1
                     int StationIndex = (int)key.AsNumber() - 1;
-                    LuaObject luaObject = o[key];
-                    if (luaObject.IsTable)
+                    if (o[key].IsTable)
                     {
-                        LuaObject luaObject1 = o[key];
-                        IDictionary<LuaObject, LuaObject> obj2 = luaObject1.AsTable();
-                        string CLSID = obj2[(LuaObject)"CLSID"].AsString();
+                        IDictionary<LuaObject, LuaObject> stationTable = o[key].AsTable();
+                        string CLSID = stationTable["CLSID"].AsString();
                         weapons[StationIndex] = (CWeapons)CWeapons.GetWeaponType(CLSID, (ushort)StationIndex);
                         if (weapons[StationIndex] != null)
                         {
@@ -650,11 +616,11 @@ namespace DSMS_Conf
 
         public override string ToString()
         {
-            var abc = "[\"" + name + "\"]= ";
+            var key = "[\"" + name + "\"]= ";
 
             // Produces a Lua table entry such as ["name"]= {...}, ready to place inside an
             // enclosing table.
-            return abc + data.ToString() + ",";
+            return key + data.ToString() + ",";
         }
 
         public string Fuzing
@@ -663,9 +629,8 @@ namespace DSMS_Conf
             {
                 if (!data.IsNil)
                 {
-                    LuaObject luaObject1 = data.AsTable()[(LuaObject)"FuzeType"];
                     // 0 reads as "N/T"; any other number shows "N/A".
-                    return ((int)luaObject1.AsNumber()) switch
+                    return ((int)data.AsTable()["FuzeType"].AsNumber()) switch
                     {
                         0 => "N/T",
                         1 => "Nose",
@@ -690,7 +655,7 @@ namespace DSMS_Conf
                     {
                         i = 2;
                     }
-                    data.AsTable()[(LuaObject)"FuzeType"] = (LuaObject)(double)i;
+                    data.AsTable()["FuzeType"] = i;
                     bModified = true;
                 }
             }
@@ -702,8 +667,7 @@ namespace DSMS_Conf
             {
                 if (!data.IsNil)
                 {
-                    LuaObject luaObject1 = data.AsTable()[(LuaObject)"ModeCCIP_RP"];
-                    switch ((int)luaObject1.AsNumber())
+                    switch ((int)data.AsTable()["ModeCCIP_RP"].AsNumber())
                     {
                         case 0:
                             return "CCIP";
@@ -719,11 +683,11 @@ namespace DSMS_Conf
                 {
                     if (value == "CCIP")
                     {
-                        data.AsTable()[(LuaObject)"ModeCCIP_RP"] = (LuaObject)0d;
+                        data.AsTable()["ModeCCIP_RP"] = 0d;
                     }
                     if (value == "CCRP")
                     {
-                        data.AsTable()[(LuaObject)"ModeCCIP_RP"] = (LuaObject)1d;
+                        data.AsTable()["ModeCCIP_RP"] = 1d;
                     }
                     // An unrecognised value changes nothing in the data but still marks the
                     // profile modified.
@@ -738,8 +702,7 @@ namespace DSMS_Conf
             {
                 if (!data.IsNil)
                 {
-                    var luaObject1 = data.AsTable()[(LuaObject)"MinAlt"];
-                    return luaObject1.AsString();
+                    return data.AsTable()["MinAlt"].AsString();
                 }
                 return "0";
             }
@@ -749,7 +712,7 @@ namespace DSMS_Conf
                 {
                     // short.Parse throws on empty, non-numeric or out-of-range text (beyond
                     // -32768..32767) before anything is stored.
-                    data.AsTable()[(LuaObject)"MinAlt"] = (LuaObject)(double)short.Parse(value);
+                    data.AsTable()["MinAlt"] = short.Parse(value);
                     bModified = true;
                 }
             }
@@ -761,10 +724,9 @@ namespace DSMS_Conf
             {
                 if (!data.IsNil)
                 {
-                    LuaObject luaObject1 = data.AsTable()[(LuaObject)"AutoLs"];
                     // Only a stored 1 reads as "Yes"; every other value, including nil data, reads
                     // "No".
-                    if (luaObject1.AsNumber() == 1d)
+                    if (data.AsTable()["AutoLs"].AsNumber() == 1d)
                     {
                         return "Yes";
                     }
@@ -778,11 +740,11 @@ namespace DSMS_Conf
                     // Any string but "Yes" stores 0.
                     if (value == "Yes")
                     {
-                        data.AsTable()[(LuaObject)"AutoLs"] = (LuaObject)1d;
+                        data.AsTable()["AutoLs"] = 1d;
                     }
                     else
                     {
-                        data.AsTable()[(LuaObject)"AutoLs"] = (LuaObject)0d;
+                        data.AsTable()["AutoLs"] = 0d;
                     }
                     bModified = true;
                 }
@@ -795,8 +757,7 @@ namespace DSMS_Conf
             {
                 if (!data.IsNil)
                 {
-                    LuaObject luaObject1 = data.AsTable()[(LuaObject)"LsTime"];
-                    return (luaObject1.AsString());
+                    return data.AsTable()["LsTime"].AsString();
                 }
                 return "0";
             }
@@ -804,7 +765,7 @@ namespace DSMS_Conf
             {
                 if (!data.IsNil)
                 {
-                    data.AsTable()[(LuaObject)"LsTime"] = (LuaObject)(double)short.Parse(value);
+                    data.AsTable()["LsTime"] = short.Parse(value);
                     bModified = true;
                 }
             }
@@ -816,8 +777,7 @@ namespace DSMS_Conf
             {
                 if (!data.IsNil)
                 {
-                    var luaObject1 = data.AsTable()[(LuaObject)"Qty"];
-                    return (luaObject1.AsString());
+                    return data.AsTable()["Qty"].AsString();
                 }
                 return "1";
             }
@@ -827,13 +787,13 @@ namespace DSMS_Conf
                 {
                     // Parsing throws on bad text before Qty is written, so a failed set leaves the
                     // table unchanged.
-                    data.AsTable()[(LuaObject)"Qty"] = (LuaObject)(double)short.Parse(value);
+                    data.AsTable()["Qty"] = short.Parse(value);
                     bModified = true;
                     // A quantity above 1 also sets ReleaseMode to 2; going back to 1 leaves the
                     // ReleaseMode value as it was.
                     if (short.Parse(value) > 1)
                     {
-                        data.AsTable()[(LuaObject)"ReleaseMode"] = (LuaObject)2d;
+                        data.AsTable()["ReleaseMode"] = 2d;
                     }
                 }
             }
@@ -845,8 +805,7 @@ namespace DSMS_Conf
             {
                 if (!data.IsNil)
                 {
-                    var luaObject1 = data.AsTable()[(LuaObject)"Feet"];
-                    return (luaObject1.AsString());
+                    return data.AsTable()["Feet"].AsString();
                 }
                 return "0";
             }
@@ -854,7 +813,7 @@ namespace DSMS_Conf
             {
                 if (!data.IsNil)
                 {
-                    data.AsTable()[(LuaObject)"Feet"] = (LuaObject)(double)short.Parse(value);
+                    data.AsTable()["Feet"] = short.Parse(value);
                     bModified = true;
                 }
             }
@@ -866,8 +825,7 @@ namespace DSMS_Conf
             {
                 if (!data.IsNil)
                 {
-                    LuaObject luaObject1 = data.AsTable()[(LuaObject)"DesTOF"];
-                    return (luaObject1.AsString());
+                    return data.AsTable()["DesTOF"].AsString();
                 }
                 return "0";
             }
@@ -936,32 +894,9 @@ namespace DSMS_Conf
                 // be compared as plain strings.
                 if (!data.IsNil)
                 {
-                    IDictionary<LuaObject, LuaObject> x = data.AsTable();
-                    LuaObject luaObject1 = x[(LuaObject)"Type"][(LuaObject)"level3"];
-
-                    string str1 = (luaObject1.AsString());
-                    string[] strArray1 = new string[7];
-                    string str2 = str1;
-                    strArray1[0] = str2;
-                    strArray1[1] = ",";
-                    LuaObject luaObject2 = x[(LuaObject)"Type"][(LuaObject)"level1"];
-                    string str3 = (luaObject2.AsString());
-                    string[] strArray2 = strArray1;
-                    string str4 = str3;
-                    strArray2[2] = str4;
-                    strArray2[3] = ",";
-                    LuaObject luaObject3 = x[(LuaObject)"Type"][(LuaObject)"level4"];
-                    string str5 = (luaObject3.AsString());
-                    string[] strArray3 = strArray2;
-                    string str6 = str5;
-                    strArray3[4] = str6;
-                    strArray3[5] = ",";
-                    LuaObject luaObject4 = x[(LuaObject)"Type"][(LuaObject)"level2"];
-                    string str7 = (luaObject4.AsString());
-                    string[] strArray4 = strArray3;
-                    string str8 = str7;
-                    strArray4[6] = str8;
-                    return string.Concat(strArray4);
+                    LuaObject type = data.AsTable()["Type"];
+                    return type["level3"].AsString() + "," + type["level1"].AsString() + ","
+                        + type["level4"].AsString() + "," + type["level2"].AsString();
                 }
                 // Nil data gives an empty TypeCode, which matches no loaded weapon.
                 return "";
@@ -1014,8 +949,7 @@ namespace DSMS_Conf
             IDictionary<LuaObject, LuaObject> store = val.AsTable();
             foreach (KeyValuePair<LuaObject, LuaObject> pair in store)
             {
-                LuaObject luaObject1 = pair.Value;
-                if (luaObject1.IsTable)
+                if (pair.Value.IsTable)
                 {
                     // Nested tables are visited first, so their 1-flagged names are collected
                     // before the numeric key that owns them.
@@ -1038,12 +972,10 @@ namespace DSMS_Conf
                     loads.Clear();
                 }
 
-                LuaObject luaObject2 = pair.Value;
-                if (luaObject2.IsNumber)
+                if (pair.Value.IsNumber)
                 {
-                    LuaObject luaObject3 = pair.Value;
                     // Only entries flagged 1 count as allowed; other numbers are skipped.
-                    if (luaObject3.AsNumber() == 1d)
+                    if (pair.Value.AsNumber() == 1d)
                     {
                         loads.Add(pair.Key.AsString());
                     }
