@@ -38,8 +38,7 @@ namespace DSMS_Conf
                 
                 if (obj.IsTable)
                 {
-                    LuaObject tbl = var.Value;
-                    foreach (KeyValuePair<LuaObject, LuaObject> entry in tbl.AsTable())
+                    foreach (KeyValuePair<LuaObject, LuaObject> entry in obj.AsTable())
                     {
                         // Key objects print as quoted Lua strings, so the comparison uses the
                         // quoted form of the name.
@@ -67,8 +66,7 @@ namespace DSMS_Conf
 
                     if (obj.IsTable)
                     {
-                        LuaObject tbl = var.Value;
-                        foreach (KeyValuePair<LuaObject, LuaObject> entry in tbl.AsTable())
+                        foreach (KeyValuePair<LuaObject, LuaObject> entry in obj.AsTable())
                         {
                             // Returns at the first InventoryReal table found; any later ones are
                             // never read.
@@ -101,8 +99,7 @@ namespace DSMS_Conf
 
                     if (obj.IsTable)
                     {
-                        LuaObject tbl = var.Value;
-                        foreach (KeyValuePair<LuaObject, LuaObject> entry in tbl.AsTable())
+                        foreach (KeyValuePair<LuaObject, LuaObject> entry in obj.AsTable())
                         {
                             if (entry.Key.ToString() == "\"profiles\"")
                             {
@@ -146,10 +143,9 @@ namespace DSMS_Conf
 
                 if (obj.IsTable)
                 {
-                    LuaObject tbl = var.Value;
                     // Expects every table variable in the mission to hold coalition.blue; the
                     // lookups go straight through without checking.
-                    LuaObject coal = tbl.AsTable()["coalition"];
+                    LuaObject coal = obj.AsTable()["coalition"];
                     LuaObject blue = coal.AsTable()["blue"];
                     LuaObject player = (LuaObject)SearchKey(blue, "");
                     if (!player.IsNil)
@@ -251,22 +247,19 @@ namespace DSMS_Conf
                 LuaObject lObj = (LuaObject)o;
                 if (lObj.IsTable)
                 {
-                    LuaObject lObjTbl = (LuaObject)o;
-                    IDictionary<LuaObject, LuaObject> lTbl = lObjTbl.AsTable();
+                    IDictionary<LuaObject, LuaObject> lTbl = lObj.AsTable();
 
-                    if (lTbl.Keys.Contains((LuaObject)"skill"))
+                    if (lTbl.Keys.Contains("skill"))
                     {
-                        LuaObject LOP = (LuaObject)lTbl[(LuaObject)"skill"];
-
-                        if (LOP.AsString() == "Player")
+                        if (lTbl["skill"].AsString() == "Player")
                         {
                             return o;
                         }
                     }
 
-                    foreach (LuaObject Lo in lTbl.Keys)
+                    foreach (LuaObject key in lTbl.Keys)
                     {
-                        object ret = SearchKey((LuaObject)lTbl[Lo], k);
+                        object ret = SearchKey(lTbl[key], k);
                         if (!((LuaObject)ret).IsNil)
                         {
                             return ret;
@@ -339,77 +332,72 @@ namespace DSMS_Conf
         /// </summary>
         public LuaContext SaveableLua(ref CProfiles profs, ref CLoadOut load)
         {
-            LuaContext ctxLocal = context;
+            foreach (KeyValuePair<string, LuaObject> var in context.Variables)
             {
-                foreach (KeyValuePair<string, LuaObject> var in ctxLocal.Variables)
+                if (String.Compare(var.Key, "settings", true) == 0)
                 {
-                    if (String.Compare(var.Key, "settings", true) == 0)
+                    LuaObject set = var.Value;
+                    
+                    // Profile indexes are renumbered from 1 in the table's key order, counted
+                    // across all profiles under "profiles".
+                    int index = 1;
+                    foreach(CProfile currProf in profs)
                     {
-                        LuaObject set = var.Value;
-                        
-                        // Profile indexes are renumbered from 1 in the table's key order, counted
-                        // across all profiles under "profiles".
-                        int index = 1;
-                        foreach(CProfile currProf in profs)
+                        if(currProf != null)
                         {
-                            if(currProf != null)
+                            // Profiles not tied to the mission are taken out of the saved
+                            // table. Mission profiles below are added only if no entry with
+                            // that name already exists, so existing data is never overwritten.
+                            if (!currProf.MissionProfile && (set.IsTable))
                             {
-                                // Profiles not tied to the mission are taken out of the saved
-                                // table. Mission profiles below are added only if no entry with
-                                // that name already exists, so existing data is never overwritten.
-                                if (!currProf.MissionProfile && (set.IsTable))
+                                LuaObject prof = set["profiles"];
+                                if (prof.AsTable().ContainsKey(currProf.Name))
                                 {
-                                    LuaObject prof = set["profiles"];
-                                    if (prof.AsTable().ContainsKey(currProf.Name))
-                                    {
-                                        LuaObject setProf = set["profiles"];
-                                        setProf.AsTable().Remove(currProf.Name);
-                                    }
+                                    prof.AsTable().Remove(currProf.Name);
                                 }
-                                if (currProf.MissionProfile && (set.IsTable))
+                            }
+                            if (currProf.MissionProfile && (set.IsTable))
+                            {
+                                LuaObject prof = set["profiles"];
+                                if (!prof.AsTable().ContainsKey(currProf.Name))
                                 {
-                                    LuaObject prof = set["profiles"];
-                                    if (!prof.AsTable().ContainsKey(currProf.Name))
-                                    {
-                                        LuaObject setProf = set["profiles"];
-                                        setProf.AsTable().Add(currProf.Name, currProf.data);
-                                    }
+                                    prof.AsTable().Add(currProf.Name, currProf.data);
                                 }
                             }
                         }
+                    }
 
-                        if (set.IsTable)
+                    if (set.IsTable)
+                    {
+
+                        IDictionary<LuaObject, LuaObject> lvar = set.AsTable();
+
+                        // An existing InventoryReal table is kept as it is; the loadout's
+                        // inventory is written only when none is present.
+                        if (!lvar.ContainsKey("InventoryReal"))
                         {
-
-                            IDictionary<LuaObject, LuaObject> lvar = set.AsTable();
-
-                            // An existing InventoryReal table is kept as it is; the loadout's
-                            // inventory is written only when none is present.
-                            if (!lvar.ContainsKey("InventoryReal"))
-                            {
-                                //Might be first time, so lets add Inventory
-                                lvar["InventoryReal"] = load.GetInventoryLua();
-                            }
-                            if (lvar.ContainsKey("profiles"))
-                            {
-                                LuaObject profileTable = lvar["profiles"];
-                                foreach (LuaObject prof in profileTable.AsTable().Keys)
-                                {
-                                    IDictionary<LuaObject, LuaObject> profData = profileTable.AsTable()[prof.AsString()].AsTable();
-                                    profData["index"] = (double)index++;
-                                }
-                            }
-
+                            //Might be first time, so lets add Inventory
+                            lvar["InventoryReal"] = load.GetInventoryLua();
                         }
-
-
+                        if (lvar.ContainsKey("profiles"))
+                        {
+                            LuaObject profileTable = lvar["profiles"];
+                            foreach (LuaObject prof in profileTable.AsTable().Keys)
+                            {
+                                IDictionary<LuaObject, LuaObject> profData = profileTable.AsTable()[prof.AsString()].AsTable();
+                                profData["index"] = (double)index++;
+                            }
+                        }
 
                     }
 
+
+
                 }
+
             }
            
-            return ctxLocal;
+            return context;
         }
         public void AddNewProfile(ref CProfile prof)
         {
