@@ -206,49 +206,47 @@ namespace DSMS_Conf.Weapons
         
         public virtual bool LauncherAllowed( ushort StationNum, ushort desiredcap, ref Launcher lnchr)
         {
-            bool bret = false;
-            return bret;
+            return false;
         }
         
         /// <summary>
-        /// Numbers from StringToEnum select the class, so these cases must stay in step with each
-        /// subclass enum's values.
+        /// The subclass enum value that StringToEnum gives selects the class.
         /// </summary>
         public static object GetWeaponType(string type, ushort station)
         {
             ushort t = StringToEnum(type);
             switch (t)
             {
-                case 10:
-                case 11:
-                case 12:
-                case 13:
-                case 14:
-                case 15:
+                case (ushort)ClusterBombs.CBU.CBU87:
+                case (ushort)ClusterBombs.CBU.CBU89:
+                case (ushort)ClusterBombs.CBU.CBU97:
+                case (ushort)ClusterBombs.CBU.CBU103:
+                case (ushort)ClusterBombs.CBU.CBU104:
+                case (ushort)ClusterBombs.CBU.CBU105:
                     return new ClusterBombs(station, (ClusterBombs.CBU)t);
-                case 20:
-                case 21:
-                case 22:
+                case (ushort)Pods.pods.LITENING:
+                case (ushort)Pods.pods.ALQ131:
+                case (ushort)Pods.pods.ALQ184:
                     return new Pods(station, (Pods.pods)t);
-                case 30:
-                case 31:
+                case (ushort)IAM.gbu.GBU38:
+                case (ushort)IAM.gbu.GBU31:
                     return new IAM(station, (IAM.gbu)t);
-                case 35:
-                case 36:
+                case (ushort)LGB.lgb.GBU12:
+                case (ushort)LGB.lgb.GBU10:
                     return new LGB(station, (LGB.lgb)t);
-                case 40:
-                case 41:
-                case 42:
+                case (ushort)DumbBombs.MKSeries.MK82:
+                case (ushort)DumbBombs.MKSeries.MK84:
+                case (ushort)DumbBombs.MKSeries.MK82A:
                     return new DumbBombs(station, (DumbBombs.MKSeries)t);
-                case 50:
-                case 51:
-                case 52:
-                case 53:
+                case (ushort)Maverick.MavTypes.AGM65D:
+                case (ushort)Maverick.MavTypes.AGM65G:
+                case (ushort)Maverick.MavTypes.AGM65H:
+                case (ushort)Maverick.MavTypes.AGM65K:
                     return new Maverick(station, (Maverick.MavTypes)t);
-                case 60:
-                case 61:
-                case 62:
-                case 63:
+                case (ushort)Rockets.rockets.MK5:
+                case (ushort)Rockets.rockets.M151:
+                case (ushort)Rockets.rockets.M156:
+                case (ushort)Rockets.rockets.M257:
                     return new Rockets(station, (Rockets.rockets)t);
                 default:
                 {
@@ -398,9 +396,9 @@ namespace DSMS_Conf.Weapons
 
             if (this is Rockets)
             {
-                t2.Add(LuaObject.FromString("RocketPylon"), LuaObject.FromNumber(1));
+                t2.Add(LuaObject.FromString(Rockets.RocketPylon), LuaObject.FromNumber(1));
             }else
-                t2.Add(LuaObject.FromString("RocketPylon"), LuaObject.FromNumber(0));
+                t2.Add(LuaObject.FromString(Rockets.RocketPylon), LuaObject.FromNumber(0));
 
             t2.Add(LuaObject.FromString("IsProfileMissing"), LuaObject.FromNumber(0));
             t2.Add(LuaObject.FromString("Ignition"), LuaObject.FromNumber(0));
@@ -415,9 +413,9 @@ namespace DSMS_Conf.Weapons
             Dictionary<AluminumLua.LuaObject, AluminumLua.LuaObject> t1 = new Dictionary<AluminumLua.LuaObject, AluminumLua.LuaObject>();
             var i = 0;
             // A non-numeric part throws FormatException; more than four parts overruns indexers.
-            string[] test = _typecode.Split(',');
+            string[] typecode_split = _typecode.Split(',');
             string[] indexers = { "level3", "level1", "level4", "level2"};
-            foreach (var p in test)
+            foreach (var p in typecode_split)
             {
                 t1.Add(LuaObject.FromString(indexers[i++]), LuaObject.FromNumber(int.Parse(p)));
             }
@@ -426,8 +424,7 @@ namespace DSMS_Conf.Weapons
 
             if (this is LGB)
             {
-                var decim = ((LGB)this).LsrCode;
-                t2.Add(LuaObject.FromString("LsrCode"), LuaObject.FromNumber(decim));
+                t2.Add(LuaObject.FromString("LsrCode"), LuaObject.FromNumber(((LGB)this).LsrCode));
             }
             else
                 t2.Add(LuaObject.FromString("LsrCode"), LuaObject.FromNumber(1688));
