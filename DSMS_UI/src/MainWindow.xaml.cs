@@ -326,13 +326,13 @@ namespace DSMS_UI
  
         private void MenuItem_Click_Profs(object sender, RoutedEventArgs e)
         {
-            String profsel = "";
-            String labelsel = "";
-            // The data manager reports, through profsel, the name of the label it changed. Its
+            String labelname = "";
+            String val = "";
+            // The data manager reports, through labelname, the name of the label it changed. Its
             // content binding is refreshed by hand because it does not update on its own.
-            dataman.HandleProfileChanges(ref sender, ref e, ref profsel, ref labelsel);
+            dataman.HandleProfileChanges(ref sender, ref e, ref labelname, ref val);
             
-            Label l = FindName(profsel) as Label;
+            Label l = FindName(labelname) as Label;
             if (l != null)
             {
                 // If no label has that name, or the label has no content binding, nothing is
@@ -369,7 +369,7 @@ namespace DSMS_UI
             
             // Each click flips the current profile's mission mark. The rectangle fill is then
             // re-read from its binding so the check box reflects the new state.
-            dataman.SetCurrentProfAsMissionProf(!(bool)(dataman.CurrentProfile.MissionProfile));
+            dataman.SetCurrentProfAsMissionProf(!dataman.CurrentProfile.MissionProfile);
             BindingExpression n = CheckMission.GetBindingExpression(Rectangle.FillProperty);
             if (n != null)
                 n.UpdateTarget();
@@ -380,7 +380,7 @@ namespace DSMS_UI
         {
             
             // Same toggle as the mission mark, for the library mark.
-            dataman.SetCurrentProfAsLibraryProf(!(bool)(dataman.CurrentProfile.LibraryProfile));
+            dataman.SetCurrentProfAsLibraryProf(!dataman.CurrentProfile.LibraryProfile);
             BindingExpression n = CheckLib.GetBindingExpression(Rectangle.FillProperty);
             if (n != null)
                 n.UpdateTarget();
@@ -449,7 +449,7 @@ namespace DSMS_UI
                 bi.StreamSource = ms;
                 bi.EndInit();
 
-                return bi as ImageSource;
+                return bi;
             }
 
             public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
