@@ -75,9 +75,9 @@ namespace DSMS_UI
 
     private void CleanupFiles()
     {
-        var txtFiles = Directory.EnumerateFiles(dir, "*.tmp");
+        var tmpFiles = Directory.EnumerateFiles(dir, "*.tmp");
 
-        foreach (var f in txtFiles)
+        foreach (var f in tmpFiles)
         {
             if (File.Exists(f))
                 File.Delete(f);
